@@ -57,7 +57,7 @@ public sealed class GameController
         SelfName = string.IsNullOrWhiteSpace(name) ? "Wanderer" : name;
     }
 
-    public async Task ConnectAsync(string host, int port, CancellationToken ct)
+    public async Task ConnectAsync(string host, int port, CancellationToken ct = default)
     {
         Client = new GameClient(host, port, SelfName);
         Client.Welcome += OnWelcome;
@@ -125,7 +125,8 @@ public sealed class GameController
 
         if (!c.System)
         {
-            var now = _clock.Elapsed.TotalSeconds;
+            // WorldView compares the expiry with Unix-epoch seconds.
+            var now = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
             if (c.FromId == SelfId)
             {
                 SelfBubbleText = c.Text;

@@ -135,7 +135,7 @@ public sealed class WorldView : FrameworkElement
         // Roads
         foreach (var rd in Map.Roads)
         {
-            var b = rd.Kind == "dirt" ? CreateDirtBrush() : Palette.Brush(Palette.Cobble);
+            Brush b = rd.Kind == "dirt" ? CreateDirtBrush() : Palette.Brush(Palette.Cobble);
             dc.DrawRectangle(b, null, new Rect(rd.X, rd.Y, rd.W, rd.H));
         }
 

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace Mmo.Client;
+
+public partial class App : Application
+{
+}
