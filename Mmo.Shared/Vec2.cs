@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace Mmo.Shared;
 
 /// <summary>A 2D world position or direction in world units (+X east, +Y north).</summary>
@@ -5,6 +7,7 @@ public readonly record struct Vec2(float X, float Y)
 {
     public static Vec2 Zero => default;
 
+    [JsonIgnore]
     public float LengthSquared => X * X + Y * Y;
 
     /// <summary>Unit vector in the same direction; the zero vector stays zero.</summary>
