@@ -233,7 +233,8 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// PreviewKeyDown tunnels, so it runs before the focused TextBox. While chat is open only
-    /// Escape is taken, leaving other keys for ChatInput.
+    /// Escape is taken, leaving other keys for ChatInput. While the connect form holds the focus,
+    /// keys are left to it, except F11, F3 and F12, which type nothing.
     /// </summary>
     private void MainWindow_PreviewKeyDown(object sender, KeyEventArgs e)
     {
@@ -242,6 +243,7 @@ public partial class MainWindow : Window
             if (e.Key == Key.Escape) { ChatOpen(false); e.Handled = true; }
             return;
         }
+        if (ConnectOverlay.IsKeyboardFocusWithin && e.Key is not (Key.F11 or Key.F3 or Key.F12)) return;
 
         switch (e.Key)
         {
