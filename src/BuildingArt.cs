@@ -710,10 +710,12 @@ public sealed class BuildingArt
       }
       else
       {
+        // p1-p2 and p4-p3 run along the Y ridge, so the slopes face -X and +X and the gables
+        // stand at both Y ends.
         p1 = L(b.X - 0.35f, b.Y - 0.35f, zE);
-        p2 = L(b.X + b.W + 0.35f, b.Y - 0.35f, zE);
+        p2 = L(b.X - 0.35f, b.Y + b.H + 0.35f, zE);
         p3 = L(b.X + b.W + 0.35f, b.Y + b.H + 0.35f, zE);
-        p4 = L(b.X - 0.35f, b.Y + b.H + 0.35f, zE);
+        p4 = L(b.X + b.W + 0.35f, b.Y - 0.35f, zE);
       }
 
       Point[] slopeA = { p1, p2, endB, endA };

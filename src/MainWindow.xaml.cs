@@ -304,10 +304,11 @@ public partial class MainWindow : Window
 
     private void ChatOpen(bool open)
     {
-        _chatOpen = open;
-        _controller.ChatOpen = open;
-        // The input box is shown only while connected, and its text is cleared on each open.
-        if (open && _controller.Connected)
+        // Chat opens only while connected, where its input box is shown; its text is cleared on
+        // each open.
+        _chatOpen = open && _controller.Connected;
+        _controller.ChatOpen = _chatOpen;
+        if (_chatOpen)
         {
             ChatInput.Visibility = Visibility.Visible;
             ChatInput.Focus();
