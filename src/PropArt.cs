@@ -29,9 +29,8 @@ public sealed class PropArt
     /// <summary>Build frozen, isometric-projected art for a decoration def.</summary>
     public static PropArt Build(DecorationDef d)
     {
-        // L reads art.Anchor each time it is called, so Anchor has to be set in this initializer
-        // before any drawer runs. Scale only records d.Scale here; the drawers receive the scale
-        // as a separate argument.
+        // The drawers work in offsets from the anchor, where WorldView places the group. Scale
+        // only records d.Scale here; the drawers receive the scale as a separate argument.
         var art = new PropArt { Anchor = new Vec2(d.X, d.Y), Scale = d.Scale };
         var group = art.Group;
         float yaw = MathF.PI / 4f;
@@ -42,7 +41,7 @@ public sealed class PropArt
         // project world-local (wx,wy,wz) -> 2D screen point, centered on the anchor
         Func<float, float, float, Point> L = (wx, wy, wz) =>
         {
-            float px = wx - art.Anchor.X, py = wy - art.Anchor.Y, pz = wz;
+            float px = wx, py = wy, pz = wz;
             // A yaw of π/4 gives sinY = cosY ≈ 0.707. Local (1, 0, 0) lands at screen (0.707,
             // -0.385), and local (0, 0, 1) lands at (0, -0.839).
             float sx = (px * cosY) - (py * sinY);
@@ -459,6 +458,10 @@ public sealed class PropArt
     {
         float br = 0.45f, bh = 0.9f;
         int sides = 8;
+        // The shadow goes first so the barrel is drawn over it.
+        group.Children.Add(new GeometryDrawing(
+            Palette.Brush(Color.FromArgb(80, 0, 0, 0)), null,
+            new EllipseGeometry(new Point(0, 0), br * 1.1f, br * 0.55f)));
         // approximate 8-gon base cap
         var back = new StreamGeometry();
         using (var ctx = back.Open())
@@ -475,6 +478,9 @@ public sealed class PropArt
             }
         }
         back.Freeze();
+        group.Children.Add(new GeometryDrawing(
+            Palette.Brush(Palette.Shade(Palette.Wood, 0.7f)),
+            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), back));
         // side band: quad strip along bulge
         var side = new StreamGeometry();
         using (var ctx = side.Open())
@@ -519,8 +525,5 @@ public sealed class PropArt
             hoop.Freeze();
             group.Children.Add(new GeometryDrawing(null, hoopPen, hoop));
         }
-        group.Children.Add(new GeometryDrawing(
-            Palette.Brush(Color.FromArgb(80, 0, 0, 0)), null,
-            new EllipseGeometry(new Point(0, 0), br * 1.1f, br * 0.55f)));
     }
 }

@@ -8,7 +8,7 @@ namespace Mmo.Client;
 /// <summary>Caches FormattedText by content so labels/damage numbers are not re-laid out every frame.</summary>
 public sealed class TextCache
 {
-    private readonly Dictionary<(string Text, double Size, Color Color, FontWeight Weight), FormattedText> _cache = new();
+    private readonly Dictionary<(string Text, double Size, Color Color, FontWeight Weight, Typeface Typeface, double Dpi), FormattedText> _cache = new();
     private double _dpi = 1.0;
 
     /// <summary>
@@ -18,7 +18,7 @@ public sealed class TextCache
 
     public FormattedText Get(string text, double size, Color color, FontWeight weight, Typeface typeface)
     {
-        var key = (text, size, color, weight);
+        var key = (text, size, color, weight, typeface, _dpi);
         if (_cache.TryGetValue(key, out var ft)) return ft;
 
         ft = new FormattedText(
