@@ -191,17 +191,17 @@ public sealed class BuildingArt
         h = L(b.X, b.Y, 0.55f);
         fh = L(b.X, b.Y + b.H, 0.55f);
       }
-      var topG = new StreamGeometry();
-      using (StreamGeometryContext context = topG.Open())
+      var plinthG = new StreamGeometry();
+      using (StreamGeometryContext context = plinthG.Open())
       {
         context.BeginFigure(f, true, true);
         context.LineTo(g, true, false);
         context.LineTo(fh, true, false);
         context.LineTo(h, true, false);
       }
-      topG.Freeze();
+      plinthG.Freeze();
       group.Children.Add(new GeometryDrawing(
-        Palette.Brush(Palette.Shade(wallColor, shade * 0.72f)), null, topG));
+        Palette.Brush(Palette.Shade(wallColor, shade * 0.72f)), null, plinthG));
 
       // Windows
       int winCount = Math.Max(1, (int)(length / 3.4f));
@@ -257,15 +257,15 @@ public sealed class BuildingArt
             bl = L(wx - 0.05f, wy - half, rowBottom + winH);
           }
 
-          var WinG = new StreamGeometry();
-          using (StreamGeometryContext context = WinG.Open())
+          var winG = new StreamGeometry();
+          using (StreamGeometryContext context = winG.Open())
           {
             context.BeginFigure(tl, true, true);
             context.LineTo(tr, true, false);
             context.LineTo(br, true, false);
             context.LineTo(bl, true, false);
           }
-          WinG.Freeze();
+          winG.Freeze();
 
           // Outer frame
           var frameG = new StreamGeometry();
@@ -297,10 +297,10 @@ public sealed class BuildingArt
             Palette.Brush(Palette.Shade(wallColor, shade * 0.6f)), null, frameG));
 
           // Glass
-          SolidColorBrush glassFill = Palette.Brush(Color.FromArgb((byte)200, (byte)120, (byte)160, (byte)200));
+          SolidColorBrush glassFill = Palette.Brush(Color.FromArgb(200, 120, 160, 200));
           // The glass geometry is built before the frame but added after it. This way the larger
           // frame quad shows only as a rim around the glass.
-          group.Children.Add(new GeometryDrawing(glassFill, null, WinG));
+          group.Children.Add(new GeometryDrawing(glassFill, null, winG));
 
           // Mullion
           Point midTop, midBottom;
@@ -398,9 +398,9 @@ public sealed class BuildingArt
       beamG.Freeze();
       group.Children.Add(new GeometryDrawing(null, beam, beamG));
 
-      Pen post = Palette.Pen(Palette.Shade(Palette.Timber, 0.4f), 0.04);
-      var posts = new StreamGeometry();
-      using (StreamGeometryContext context = posts.Open())
+      Pen bracePen = Palette.Pen(Palette.Shade(Palette.Timber, 0.4f), 0.04);
+      var braces = new StreamGeometry();
+      using (StreamGeometryContext context = braces.Open())
       {
         // Two diagonal braces, one in each half of the wall, rising from 0.1 to half the wall
         // height.
@@ -421,8 +421,8 @@ public sealed class BuildingArt
           context.LineTo(L(b.X - 0.08f, b.Y + b.H - 0.15f, b.Height * 0.5f), true, false);
         }
       }
-      posts.Freeze();
-      group.Children.Add(new GeometryDrawing(null, post, posts));
+      braces.Freeze();
+      group.Children.Add(new GeometryDrawing(null, bracePen, braces));
     }
 
     // Stone course lines
@@ -526,18 +526,18 @@ public sealed class BuildingArt
       group.Children.Add(new GeometryDrawing(null, grainPen, gg));
 
       // Lanterns
-      foreach (float winDx in new float[] { -1f, 1f })
+      foreach (float side in new float[] { -1f, 1f })
       {
         // Lanterns sit 0.35 outside each jamb at 65% of door height, which is about 1.46.
-        float offX = mid + winDx * (doorW * 0.5f + 0.35f);
+        float offX = mid + side * (doorW * 0.5f + 0.35f);
         float offZ = doorH * 0.65f;
-        SolidColorBrush halo = Palette.Brush(Color.FromArgb((byte)110, (byte)255, (byte)200, (byte)100));
+        SolidColorBrush halo = Palette.Brush(Color.FromArgb(110, 255, 200, 100));
         Point glowC = L(offX, fy - 0.25f, offZ);
         // The wide halo is added before the small bright core, so the core stays on top.
         group.Children.Add(new GeometryDrawing(halo, null, new EllipseGeometry(glowC, 0.35, 0.35)));
 
         // Lantern glow
-        SolidColorBrush gl = Palette.Brush(Color.FromArgb((byte)255, (byte)255, (byte)220, (byte)140));
+        SolidColorBrush gl = Palette.Brush(Color.FromArgb(255, 255, 220, 140));
         group.Children.Add(new GeometryDrawing(gl,
           Palette.Pen(Palette.Shade(Palette.Wood, 0.4f), 0.015), new EllipseGeometry(glowC, 0.16, 0.16)));
 
@@ -604,8 +604,8 @@ public sealed class BuildingArt
   {
     // Roof rise scales with the short side and is capped. A 6×10 footprint gets 2.52; an 8×10
     // footprint would get 3.36 and is clamped to 3.2.
-    float pitch = MathF.Min(b.W, b.H) * 0.42f;
-    if (pitch > 3.2f) pitch = 3.2f;
+    float rise = MathF.Min(b.W, b.H) * 0.42f;
+    if (rise > 3.2f) rise = 3.2f;
 
     // Any other value, including null, falls through to the gable branch.
     if (b.Roof == "flat")
@@ -632,7 +632,7 @@ public sealed class BuildingArt
     }
     else if (b.Roof is "hip" or "pyramid")
     {
-      float zPeak = b.Height + pitch;
+      float zPeak = b.Height + rise;
       Point peak = L(b.X + b.W * 0.5f, b.Y + b.H * 0.5f, zPeak);
       float eaveZ = b.Height;
       // Eaves overhang the walls by 0.35 on all four sides. The hip faces meet at the centre peak.
@@ -667,21 +667,20 @@ public sealed class BuildingArt
           Palette.Pen(Palette.Shade(roofColor, 0.5f), 0.02), tri));
       }
 
-      Point top = L(b.X + b.W * 0.5f, b.Y + b.H * 0.5f, zPeak);
       // The finial ball is placed at this point, 0.6 above the peak.
-      Point bottom = L(b.X + b.W * 0.5f, b.Y + b.H * 0.5f, zPeak + 0.6f);
+      Point finial = L(b.X + b.W * 0.5f, b.Y + b.H * 0.5f, zPeak + 0.6f);
       var fin = new StreamGeometry();
       using (StreamGeometryContext context = fin.Open())
       {
-        context.BeginFigure(top, false, false);
-        context.LineTo(bottom, true, false);
+        context.BeginFigure(peak, false, false);
+        context.LineTo(finial, true, false);
       }
       fin.Freeze();
       group.Children.Add(new GeometryDrawing(null,
         Palette.Pen(Palette.Shade(roofColor, 0.4f), 0.03), fin));
       group.Children.Add(new GeometryDrawing(
         Palette.Brush(Palette.Shade(roofColor, 0.7f)),
-        null, new EllipseGeometry(bottom, 0.12, 0.12)));
+        null, new EllipseGeometry(finial, 0.12, 0.12)));
     }
     else
     {
@@ -690,13 +689,13 @@ public sealed class BuildingArt
       Point endA, endB;
       if (ridgeAlongX)
       {
-        endA = L(b.X - 0.35f, b.Y + b.H * 0.5f, b.Height + pitch);
-        endB = L(b.X + b.W + 0.35f, b.Y + b.H * 0.5f, b.Height + pitch);
+        endA = L(b.X - 0.35f, b.Y + b.H * 0.5f, b.Height + rise);
+        endB = L(b.X + b.W + 0.35f, b.Y + b.H * 0.5f, b.Height + rise);
       }
       else
       {
-        endA = L(b.X + b.W * 0.5f, b.Y - 0.35f, b.Height + pitch);
-        endB = L(b.X + b.W * 0.5f, b.Y + b.H + 0.35f, b.Height + pitch);
+        endA = L(b.X + b.W * 0.5f, b.Y - 0.35f, b.Height + rise);
+        endB = L(b.X + b.W * 0.5f, b.Y + b.H + 0.35f, b.Height + rise);
       }
 
       Point p1, p2, p3, p4;
@@ -730,7 +729,7 @@ public sealed class BuildingArt
       // Same painter's rule as the hip roof: the polygon with the smallest mean screen Y is drawn
       // first. Gables and slopes are sorted together, so a gable can end up above or below a slope
       // depending on the footprint.
-      foreach ((Point[] poly, bool gable) in System.Linq.Enumerable.OrderBy(order,
+      foreach ((Point[] poly, bool gable) in order.OrderBy(
         p =>
         {
           float sum = 0;
@@ -772,7 +771,7 @@ public sealed class BuildingArt
         const int rows = 6;
         for (int row = 1; row < rows; row++)
         {
-          float t = (float)row / (float)rows;
+          float t = (float)row / rows;
           Point l1 = slopeB[0];
           Point r1 = slopeB[1];
           Point l2 = slopeB[3];
@@ -805,31 +804,31 @@ public sealed class BuildingArt
 
     // This is the face in the plane y = cy, the near side along x. The next quad lies in x = cx.
     // Each gets a different shade so the two read as separate sides.
-    var top = new StreamGeometry();
-    using (var context = top.Open())
+    var north = new StreamGeometry();
+    using (var context = north.Open())
     {
       context.BeginFigure(L(cx, cy, ch), true, true);
       context.LineTo(L(cx + pw, cy, ch), true, false);
       context.LineTo(L(cx + pw, cy, ct), true, false);
       context.LineTo(L(cx, cy, ct), true, false);
     }
-    top.Freeze();
+    north.Freeze();
     group.Children.Add(new GeometryDrawing(
       Palette.Brush(Palette.Shade(Palette.Brick, 0.85f)),
-      Palette.Pen(Palette.Shade(Palette.Brick, 0.5f), 0.02), top));
+      Palette.Pen(Palette.Shade(Palette.Brick, 0.5f), 0.02), north));
 
-    var south = new StreamGeometry();
-    using (var context = south.Open())
+    var west = new StreamGeometry();
+    using (var context = west.Open())
     {
       context.BeginFigure(L(cx, cy, ch), true, true);
       context.LineTo(L(cx, cy + ph, ch), true, false);
       context.LineTo(L(cx, cy + ph, ct), true, false);
       context.LineTo(L(cx, cy, ct), true, false);
     }
-    south.Freeze();
+    west.Freeze();
     group.Children.Add(new GeometryDrawing(
       Palette.Brush(Palette.Shade(Palette.Brick, 0.7f)),
-      Palette.Pen(Palette.Shade(Palette.Brick, 0.5f), 0.02), south));
+      Palette.Pen(Palette.Shade(Palette.Brick, 0.5f), 0.02), west));
 
     var cap = new StreamGeometry();
     using (var context = cap.Open())
