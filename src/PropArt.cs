@@ -41,15 +41,14 @@ public sealed class PropArt
         // project world-local (wx,wy,wz) -> 2D screen point, centered on the anchor
         Func<float, float, float, Point> L = (wx, wy, wz) =>
         {
-            float px = wx, py = wy, pz = wz;
             // A yaw of π/4 gives sinY = cosY ≈ 0.707. Local (1, 0, 0) lands at screen (0.707,
             // -0.385), and local (0, 0, 1) lands at (0, -0.839).
-            float sx = (px * cosY) - (py * sinY);
-            float depth = (px * sinY) + (py * cosY);
+            float sx = (wx * cosY) - (wy * sinY);
+            float depth = (wx * sinY) + (wy * cosY);
             // Screen y is negated because WPF y grows downward, so height and depth both move a
             // point up the screen. With sinP ≈ 0.545 and cosP ≈ 0.839, one unit of height lifts a
             // point by 0.839 and one unit of depth lifts it by 0.545.
-            float sy = -(depth * sinP + pz * cosP);
+            float sy = -(depth * sinP + wz * cosP);
             return new Point(sx, sy);
         };
 
@@ -383,11 +382,10 @@ public sealed class PropArt
     {
         // The crate is a fixed unit cube centred on the anchor in X and Y, running from z = 0 to
         // 1.
-        float s = 1f;
-        float side = s; // 1-unit cube
+        float side = 1f; // 1-unit cube
         // side face facing -Y
-        var top = new StreamGeometry();
-        using (var ctx = top.Open())
+        var front = new StreamGeometry();
+        using (var ctx = front.Open())
         {
             var p0 = L(-side * 0.5f, -side * 0.5f, 0);
             var p1 = L(side * 0.5f, -side * 0.5f, 0);
@@ -398,12 +396,12 @@ public sealed class PropArt
             ctx.LineTo(p2, true, false);
             ctx.LineTo(p3, true, false);
         }
-        top.Freeze();
+        front.Freeze();
         // Faces are shaded by direction: the -Y side uses 0.95, the -X side 0.75 and the upper
         // face 1.05.
         group.Children.Add(new GeometryDrawing(
             Palette.Brush(Palette.Shade(Palette.Wood, 0.95f)),
-            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), top));
+            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), front));
         // left face (facing -X)
         var left = new StreamGeometry();
         using (var ctx = left.Open())
@@ -422,8 +420,8 @@ public sealed class PropArt
             Palette.Brush(Palette.Shade(Palette.Wood, 0.75f)),
             Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), left));
         // upper face at cube height
-        var front = new StreamGeometry();
-        using (var ctx = front.Open())
+        var top = new StreamGeometry();
+        using (var ctx = top.Open())
         {
             var p0 = L(-side * 0.5f, -side * 0.5f, side);
             var p1 = L(side * 0.5f, -side * 0.5f, side);
@@ -434,10 +432,10 @@ public sealed class PropArt
             ctx.LineTo(p2, true, false);
             ctx.LineTo(p3, true, false);
         }
-        front.Freeze();
+        top.Freeze();
         group.Children.Add(new GeometryDrawing(
             Palette.Brush(Palette.Shade(Palette.Wood, 1.05f)),
-            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), front));
+            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), top));
         // two cross diagonals on the upper face in a darker groove
         var cross = new StreamGeometry();
         // Two separate open figures share one geometry. They are added after the upper face so the
@@ -463,8 +461,8 @@ public sealed class PropArt
             Palette.Brush(Color.FromArgb(80, 0, 0, 0)), null,
             new EllipseGeometry(new Point(0, 0), br * 1.1f, br * 0.55f)));
         // approximate 8-gon base cap
-        var back = new StreamGeometry();
-        using (var ctx = back.Open())
+        var baseCap = new StreamGeometry();
+        using (var ctx = baseCap.Open())
         {
             for (int i = 0; i <= sides; i++)
             {
@@ -477,10 +475,10 @@ public sealed class PropArt
                 else ctx.LineTo(p, true, false);
             }
         }
-        back.Freeze();
+        baseCap.Freeze();
         group.Children.Add(new GeometryDrawing(
             Palette.Brush(Palette.Shade(Palette.Wood, 0.7f)),
-            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), back));
+            Palette.Pen(Palette.Shade(Palette.Wood, 0.5f), 0.02), baseCap));
         // side band: quad strip along bulge
         var side = new StreamGeometry();
         using (var ctx = side.Open())
