@@ -93,18 +93,18 @@ public static class ProceduralSprites
     private static void DrawCell(DrawingContext dc, string appearance, int dir, int frame, double ox, double oy)
     {
         var p = ColorsFor(appearance);
-        // This is passed to the Draw methods as bob. On frames 1 and 3 it lifts everything above
-        // the legs by 2 px, because negative y is up. The legs ignore it.
-        double walk = (frame == 1 || frame == 3) ? -2 : 0;
+        // On frames 1 and 3 the bob lifts everything above the legs by 2 px, because negative y is
+        // up. The legs ignore it.
+        double bob = (frame == 1 || frame == 3) ? -2 : 0;
         // Frames 0–3 give 0, 7, about 0 (sin π is not exactly zero) and −7. Legs shift by this
         // many pixels and arms rotate by a multiple of it in degrees.
         double swing = Math.Sin(frame * Math.PI / 2) * 7;
         switch (dir)
         {
-            case 0: DrawFront(dc, p, appearance, frame, ox, oy, walk, swing); break;
-            case 2: DrawBack(dc, p, appearance, frame, ox, oy, walk, swing); break;
+            case 0: DrawFront(dc, p, appearance, frame, ox, oy, bob, swing); break;
+            case 2: DrawBack(dc, p, appearance, frame, ox, oy, bob, swing); break;
             // dir 3 and any other value draw the side pose.
-            default: DrawSide(dc, p, appearance, frame, ox, oy, walk, swing); break;
+            default: DrawSide(dc, p, appearance, frame, ox, oy, bob, swing); break;
         }
     }
 
@@ -200,16 +200,16 @@ public static class ProceduralSprites
                 g.Freeze();
                 dc.DrawGeometry(Palette.Brush(p.Cape), outline, g);
                 // beard shape under the face
-                var face = new StreamGeometry();
-                using (var c = face.Open())
+                var beard = new StreamGeometry();
+                using (var c = beard.Open())
                 {
                     c.BeginFigure(new Point(ox + 84, oy + 100 + bob), true, true);
                     c.QuadraticBezierTo(new Point(ox + 96, oy + 124 + bob), new Point(ox + 108, oy + 100 + bob), true, false);
                     c.LineTo(new Point(ox + 84, oy + 100 + bob), true, false);
                 }
-                face.Freeze();
+                beard.Freeze();
                 // The beard covers y 100–124 below the mouth line and has no outline.
-                dc.DrawGeometry(Palette.Brush(Color.FromRgb(221, 221, 221)), null, face);
+                dc.DrawGeometry(Palette.Brush(Color.FromRgb(221, 221, 221)), null, beard);
                 break;
             }
             default:
