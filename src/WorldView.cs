@@ -121,10 +121,10 @@ public sealed class WorldView : FrameworkElement
         m.M12 = (-cam.Zoom * cam.SinPitch * cam.SinYaw);
         m.M21 = -cam.Zoom * cam.SinYaw;
         m.M22 = (-cam.Zoom * cam.SinPitch * cam.CosYaw);
-        // wCenter and hCenter read M11..M22, so they must run after those are set. Together they
-        // map world (CenterX, CenterY) to screen (ViewportW / 2, ViewportH * AnchorFrac).
-        m.OffsetX = wCenter(cam, m);
-        m.OffsetY = hCenter(cam, m);
+        // CenterOffsetX and CenterOffsetY read M11..M22, so they must run after those are set.
+        // Together they map world (CenterX, CenterY) to screen (ViewportW / 2, ViewportH * AnchorFrac).
+        m.OffsetX = CenterOffsetX(cam, m);
+        m.OffsetY = CenterOffsetY(cam, m);
         // Everything up to the matching Pop is in world units, including the highlight radii and
         // the shore margin.
         dc.PushTransform(new MatrixTransform(m));
@@ -194,10 +194,10 @@ public sealed class WorldView : FrameworkElement
         dc.DrawRectangle(vig, null, new Rect(0, 0, w, h));
     }
 
-    private static double wCenter(Camera cam, System.Windows.Media.Matrix m) =>
+    private static double CenterOffsetX(Camera cam, System.Windows.Media.Matrix m) =>
         cam.ViewportW * 0.5 - cam.CenterX * m.M11 - cam.CenterY * m.M21;
 
-    private static double hCenter(Camera cam, System.Windows.Media.Matrix m) =>
+    private static double CenterOffsetY(Camera cam, System.Windows.Media.Matrix m) =>
         cam.ViewportH * cam.AnchorFrac - cam.CenterX * m.M12 - cam.CenterY * m.M22;
 
     private static DrawingBrush CreateGrassBrush()
@@ -303,7 +303,7 @@ public sealed class WorldView : FrameworkElement
         double scale = cam.Zoom;
         // A sprite is 2.35 world units tall, foreshortened by CosPitch. With Zoom 20 and CosPitch
         // 0.8 it is 37.6 px.
-        double worldSpriteDiam = 2.35 * scale * cam.CosPitch;
+        double spriteHeight = 2.35 * scale * cam.CosPitch;
 
         // Choose animation direction from facing vs camera.
         var forward = new Vec2(MathF.Cos(facing), MathF.Sin(facing));
@@ -316,10 +316,9 @@ public sealed class WorldView : FrameworkElement
         var (cellWDevice, cellHDevice) = SpriteLibrary.CellSize(appearance);
         // This is a device-pixel-to-screen factor. A 64 px cell at 37.6 px gives 0.5875, so a 48
         // px wide cell becomes 28.2 px.
-        double spriteH = worldSpriteDiam / cellHDevice;
-        double spriteW = cellWDevice * spriteH;
-        double cellW = spriteW;
-        double cellH = cellHDevice * spriteH;
+        double pixelScale = spriteHeight / cellHDevice;
+        double cellW = cellWDevice * pixelScale;
+        double cellH = cellHDevice * pixelScale;
 
         double x = anchor.X - cellW * 0.5;
         // The +4 px sinks the feet slightly below the anchor.
@@ -428,21 +427,20 @@ public sealed class WorldView : FrameworkElement
     {
         var anchor = cam.WorldToScreen(def.X, def.Y, 0);
         double scale = cam.Zoom;
-        double diam = 3.6 * scale;
+        double radius = 3.6 * scale;
 
         // Outer stone ring - ellipse in ground plane (perspective)
         var ringBrush = Palette.Brush(Palette.Stone);
-        // DrawEllipse takes radii, so diam acts as the horizontal radius. The vertical radius is
-        // flattened by SinPitch.
-        dc.DrawEllipse(ringBrush, Palette.Pen(Palette.StoneDark, 1.5), anchor, (float)(diam * 1.05), (float)(diam * 1.05 * cam.SinPitch));
+        // The vertical radius is flattened by SinPitch.
+        dc.DrawEllipse(ringBrush, Palette.Pen(Palette.StoneDark, 1.5), anchor, radius * 1.05, radius * 1.05 * cam.SinPitch);
         // Water fill (visible from above)
         var waterBrush = Palette.Brush(Palette.WaterShallow);
-        dc.DrawEllipse(waterBrush, null, anchor, (float)(diam * 0.92), (float)(diam * 0.92 * cam.SinPitch));
+        dc.DrawEllipse(waterBrush, null, anchor, radius * 0.92, radius * 0.92 * cam.SinPitch);
 
         // Center post + basin (vertical)
         var postAnchor = cam.WorldToScreen(def.X, def.Y, 3.2f);
         dc.DrawLine(Palette.Pen(Palette.StoneDark, Math.Max(1, scale * 0.12)), anchor, postAnchor);
-        dc.DrawEllipse(ringBrush, null, postAnchor, (float)(diam * 0.35), (float)(diam * 0.35 * cam.SinPitch));
+        dc.DrawEllipse(ringBrush, null, postAnchor, radius * 0.35, radius * 0.35 * cam.SinPitch);
 
         // Animated water drops orbiting the post (purely cosmetic)
         var t = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
@@ -456,7 +454,7 @@ public sealed class WorldView : FrameworkElement
             var dy = anchor.Y - Math.Sin(ang) * r * cam.SinPitch - (1.5 + Math.Sin(t * 4 + i) * 0.6) * scale * cam.CosPitch * 0.5;
             var dropBrush = Palette.Brush(Color.FromArgb(170, 200, 230, 255));
             // Drops are never smaller than 1 px.
-            float rr = (float)Math.Max(1, scale * 0.05);
+            double rr = Math.Max(1, scale * 0.05);
             dc.DrawEllipse(dropBrush, null, new Point(dx, dy), rr, rr);
         }
     }
