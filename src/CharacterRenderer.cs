@@ -14,10 +14,10 @@ public static class CharacterRenderer
     {
         // Project the facing onto the screen axes; the bias favours the vertical
         // rows on near-diagonal moves.
-        float sx = worldFacing.X * cam.CosYaw - worldFacing.Y * cam.SinYaw;
+        float screenRight = worldFacing.X * cam.CosYaw - worldFacing.Y * cam.SinYaw;
         float sn = worldFacing.X * cam.SinYaw + worldFacing.Y * cam.CosYaw;
         // screenDown is negated because n grows toward screen-up.
-        float screenRight = sx, screenDown = -sn;
+        float screenDown = -sn;
         const float bias = 1.15f;
         // A horizontal row is chosen only when that component wins by 15%. An exact diagonal, or a
         // zero facing, gets a vertical row.
